@@ -1,0 +1,6 @@
+namespace EnCore {
+	public partial class Resource : _Microsoft.Android.Resource.Designer.Resource {
+		public Resource () {
+		}
+	}
+}
