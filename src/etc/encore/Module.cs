@@ -1,0 +1,7 @@
+namespace EnCore
+{
+	public abstract class Module
+	{
+		public abstract void RegisterServices(ICompositionBatch batch);
+	}
+}

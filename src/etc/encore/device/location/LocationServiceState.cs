@@ -1,0 +1,9 @@
+namespace EnCore
+{
+	public enum LocationServiceState
+	{
+		LocationServicesAgreementsNeeded,
+		LocationServicesDisabled,
+		LocationServicesEnabled,
+	}
+}
