@@ -282,6 +282,7 @@ namespace EnCore
 					return;
 				}
 				
+				_service.Accuracy = location.Accuracy;
 				var temp = new Location(location.Latitude, location.Longitude);
 				location.Dispose();
 				OnLocationChanged(temp);
