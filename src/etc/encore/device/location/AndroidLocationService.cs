@@ -57,7 +57,7 @@ namespace EnCore
 				{
 					if (_listener != null)
 					{
-						_listener.Dispose(); ;
+						_listener.Dispose();
 						_listener = null;
 					}
 				}
